@@ -14,7 +14,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine.UI;
 
 namespace DSPWitnessProtection
 {
