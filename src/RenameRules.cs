@@ -18,7 +18,7 @@ namespace DSPWitnessProtection
         public string From;
         public string To;
         public string Source;          // file and line, for diagnostics
-        public int Lcid = 1033;
+        public int Lcid = RenameRules.EnglishLcid;
     }
 
     internal static class RenameRules
